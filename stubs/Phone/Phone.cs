@@ -1,0 +1,166 @@
+// Stand-in for the phone SDK's Microsoft.Phone assemblies and the toolkit's ListPicker: pages, the
+// frame and its navigation, Pivot, Panorama, the web browser and the application bar.
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Navigation;
+using Microsoft.Phone.Shell;
+using StandIn;
+
+namespace Microsoft.Phone.Controls
+{
+    public class PhoneApplicationPage : UserControl
+    {
+        public NavigationService NavigationService { get; internal set; }
+        public NavigationContext NavigationContext { get; internal set; }
+        public IApplicationBar ApplicationBar { get; set; }
+        internal Uri Uri;
+
+        protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
+        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
+        protected virtual void OnBackKeyPress(CancelEventArgs e) { }
+        internal void NavigatedTo(NavigationEventArgs e) { OnNavigatedTo(e); }
+        internal void NavigatedFrom(NavigationEventArgs e) { OnNavigatedFrom(e); }
+        internal bool BackKeyPress() { var e = new CancelEventArgs(); OnBackKeyPress(e); return e.Cancel; }
+    }
+
+    // Navigation is queued to the UI thread, as on the phone; pages going back come from the back stack.
+    public class PhoneApplicationFrame : ContentControl
+    {
+        private readonly Stack<PhoneApplicationPage> backStack = new Stack<PhoneApplicationPage>();
+        public event EventHandler<NavigationEventArgs> Navigated;
+        public bool CanGoBack { get { return backStack.Count > 0; } }
+
+        public bool Navigate(Uri source)
+        {
+            Device.Post(() => Show(Open(source), source, NavigationMode.New));
+            return true;
+        }
+
+        public void GoBack()
+        {
+            if (!CanGoBack)
+                throw new InvalidOperationException("No entries in the back stack");
+            Device.Post(() => { PhoneApplicationPage page = backStack.Pop(); Show(page, page.Uri, NavigationMode.Back); });
+        }
+
+        private PhoneApplicationPage Open(Uri source)
+        {
+            string[] parts = source.OriginalString.Split(new[] { '?' }, 2);
+            string name = System.IO.Path.GetFileNameWithoutExtension(parts[0]);
+            Type type = Application.Current.GetType().Assembly.GetTypes()
+                .FirstOrDefault(t => t.Name == name && typeof(PhoneApplicationPage).IsAssignableFrom(t));
+            if (type == null)
+                throw new InvalidOperationException("No XAML was found at the location '" + parts[0] + "'.");
+            var page = (PhoneApplicationPage)Activator.CreateInstance(type);
+            page.Uri = source;
+            page.NavigationService = new NavigationService(this);
+            page.NavigationContext = new NavigationContext();
+            if (parts.Length > 1)
+                foreach (string pair in parts[1].Split('&').Where(p => p != ""))
+                {
+                    string[] kv = pair.Split(new[] { '=' }, 2);
+                    page.NavigationContext.QueryString[Uri.UnescapeDataString(kv[0])] = kv.Length > 1 ? Uri.UnescapeDataString(kv[1]) : "";
+                }
+            return page;
+        }
+
+        private void Show(PhoneApplicationPage page, Uri uri, NavigationMode mode)
+        {
+            if (Content is PhoneApplicationPage old)
+            {
+                old.NavigatedFrom(new NavigationEventArgs(page, uri) { NavigationMode = mode });
+                if (mode == NavigationMode.New)
+                    backStack.Push(old);
+            }
+            Content = page;
+            var e = new NavigationEventArgs(page, uri) { NavigationMode = mode };
+            Navigated?.Invoke(this, e);
+            page.NavigatedTo(e);
+            Xaml.RaiseLoaded(page);
+        }
+    }
+
+    public class PanoramaItem : ContentControl { public object Header { get; set; } }
+    public class Panorama : Selector
+    {
+        public object Title { get; set; }
+        internal override bool SelectsFirst { get { return true; } }
+    }
+
+    public class PivotItem : ContentControl { public object Header { get; set; } }
+    public class Pivot : Selector
+    {
+        public object Title { get; set; }
+        internal override bool SelectsFirst { get { return true; } }
+    }
+
+    public class ListPickerItem : ContentControl { }
+    public class ListPicker : Selector
+    {
+        public object Header { get; set; }
+        internal override bool SelectsFirst { get { return true; } }
+    }
+
+    // Fetches pages over HTTP with one cookie store for every browser, as the phone's browser does.
+    public class WebBrowser : Control
+    {
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        private Uri source;
+        private string html = "";
+
+        public event EventHandler<NavigationEventArgs> Navigated;
+        public bool IsScriptEnabled { get; set; }
+        public Uri Source { get { return source; } set { Navigate(value); } }
+        public string SaveToString() { return html; }
+
+        public void Navigate(Uri uri)
+        {
+            source = uri;
+            Device.Work(async () =>
+            {
+                HttpResponseMessage response = await client.GetAsync(uri);
+                string text = await response.Content.ReadAsStringAsync();
+                Uri final = response.RequestMessage.RequestUri;
+                Device.Post(() =>
+                {
+                    source = final;
+                    html = text;
+                    Navigated?.Invoke(this, new NavigationEventArgs(null, final));
+                });
+            });
+        }
+    }
+}
+
+namespace Microsoft.Phone.Shell
+{
+    public interface IApplicationBar
+    {
+        bool IsVisible { get; set; }
+        System.Collections.IList Buttons { get; }
+    }
+
+    public class ApplicationBar : IApplicationBar, IAddChild
+    {
+        public bool IsVisible { get; set; } = true;
+        public bool IsMenuEnabled { get; set; }
+        public System.Collections.IList Buttons { get; } = new List<ApplicationBarIconButton>();
+        void IAddChild.AddChild(object child) { Buttons.Add(child); }
+    }
+
+    public class ApplicationBarIconButton
+    {
+        public string Text { get; set; }
+        public Uri IconUri { get; set; }
+        public bool IsEnabled { get; set; } = true;
+        public event EventHandler Click;
+        internal void OnClick() { Click?.Invoke(this, EventArgs.Empty); }
+    }
+}
