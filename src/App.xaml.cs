@@ -7,6 +7,8 @@ using System.Xml.Linq;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.IO;
+using System.Collections.Generic;
+using System.Diagnostics;
 
 namespace CloudTaobao
 {
@@ -1105,6 +1107,51 @@ namespace CloudTaobao
             {
                 handleCommonException(e);
             }
+        }
+    }
+
+    public partial class App : Application
+    {
+        public PhoneApplicationFrame RootFrame { get; private set; }
+
+        // nick, top_session, token
+        public Dictionary<string, string> sessionInfo;
+        // 搜索过滤条件，见filterParams
+        public Dictionary<string, string> filterParams;
+        // FindPage选中、ItemPage显示的商品
+        public Item tmpItem;
+
+        public App()
+        {
+            UnhandledException += Application_UnhandledException;
+            InitializeComponent();
+
+            sessionInfo = new Dictionary<string, string>();
+            Util.AppSettings settings = new Util.AppSettings();
+            if (settings.valid)
+            {
+                sessionInfo.Add("nick", settings.nick);
+                sessionInfo.Add("top_session", settings.top_session);
+                sessionInfo.Add("token", settings.token);
+            }
+            filterParams = new Dictionary<string, string>();
+
+            InitializePhoneApplication();
+        }
+
+        // 未处理的异常结束程序（Utils.Quit即以此退出）
+        private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
+        {
+            if (Debugger.IsAttached)
+            {
+                Debugger.Break();
+            }
+        }
+
+        private void InitializePhoneApplication()
+        {
+            RootFrame = new PhoneApplicationFrame();
+            RootVisual = RootFrame;
         }
     }
 }
