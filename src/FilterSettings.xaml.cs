@@ -49,7 +49,7 @@ namespace CloudTaobao
                 this.stuffStatus.SelectedIndex = 0;
             else if (app.filterParams["stuff_status"].Equals("second"))
                 this.stuffStatus.SelectedIndex = 1;
-            else if (app.filterParams["stuff_status"].Equals("unused "))
+            else if (app.filterParams["stuff_status"].Equals("unused"))
                 this.stuffStatus.SelectedIndex = 2;
             else if (app.filterParams["stuff_status"].Equals("no"))
                 this.stuffStatus.SelectedIndex = 3;

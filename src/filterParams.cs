@@ -13,15 +13,14 @@ namespace CloudTaobao
         App app = Application.Current as App;
 
         /// <summary>
-        /// Every key is seeded, so the getters below never hit a missing key. An existing key is
-        /// reset to "no". A missing key is added as "no", except order_by, which is added as
-        /// "popularity:desc" only when it is absent. So the first instance sorts by popularity, and
-        /// any later instance sets order_by to "no".
+        /// Every key is seeded, so the getters below never hit a missing key. Each key, existing or
+        /// missing, is set to "no", except order_by, which is set to "popularity:desc". So every new
+        /// instance sorts by popularity.
         /// </summary>
         public filterParams()
         {
             if (app.filterParams.ContainsKey("order_by"))
-                app.filterParams["order_by"] = "no";
+                app.filterParams["order_by"] = "popularity:desc";
             else
                 app.filterParams.Add("order_by", "popularity:desc");
             
