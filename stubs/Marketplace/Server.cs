@@ -13,6 +13,8 @@ public sealed partial class Server : IDisposable
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     WebApplication app;
     Action<string> echo;
+    string state;
+    Dictionary<string, string>[] Kept => [sessions, tokens, signins];
     readonly string me;
     readonly List<XElement> users, items, trades;
     readonly string[] trace;
@@ -31,9 +33,13 @@ public sealed partial class Server : IDisposable
 
     public static Server Start(int port = 0, string user = null) => Start(port, user, null);
 
-    internal static Server Start(int port, string user, Action<string> echo)
+    // state: a file that keeps sign-ins, sessions and tokens across restarts (the start command's).
+    internal static Server Start(int port, string user, Action<string> echo, string state = null)
     {
-        var s = new Server(user) { echo = echo };
+        var s = new Server(user) { echo = echo, state = state };
+        if (state != null && File.Exists(state))
+            foreach (var (d, kv) in JsonSerializer.Deserialize<Dictionary<string, string>[]>(File.ReadAllText(state)).Zip(s.Kept))
+                foreach (var p in d) kv[p.Key] = p.Value;
         var b = WebApplication.CreateSlimBuilder();
         b.Logging.ClearProviders();
         b.Services.AddSingleton<IHostLifetime, Life>();
@@ -110,13 +116,18 @@ public sealed partial class Server : IDisposable
         int code = 200;
         lock (this)
             if (url == "gw.api.taobao.com/router/rest") { type = "text/xml"; text = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + Api(q).ToString(SaveOptions.DisableFormatting); }
-            else if (url == "api.m.taobao.com/rest/api2.do") { type = "application/json"; text = Mobile(q); }
+            else if (url == "api.m.taobao.com/rest/api2.do") { type = "application/json"; text = Mobile(q); Keep(); }
             else text = Page(c, url, q, body, ref code, ref type);
         var b = Encoding.UTF8.GetBytes(text);
         c.Response.StatusCode = code;
         c.Response.ContentType = type + "; charset=utf-8";
         c.Response.ContentLength = b.Length;
         await c.Response.Body.WriteAsync(b);
+    }
+
+    void Keep()
+    {
+        if (state != null) File.WriteAllText(state, JsonSerializer.Serialize(Kept));
     }
 
     string Sess(string nick)

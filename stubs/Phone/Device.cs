@@ -23,7 +23,6 @@ namespace StandIn
         public static TextWriter Out = Console.Out;
         public static TextReader In = Console.In;
         public static string DataFolder = ".";
-        public static bool AnswerWaiting { get; private set; }
 
         static Device()
         {
@@ -62,14 +61,17 @@ namespace StandIn
             });
         }
 
-        // The user's answer to an OK/Cancel message box: the next input line.
+        // The user's answer to an OK/Cancel message box: the next input line that says ok or cancel.
         internal static bool Answer()
         {
-            AnswerWaiting = true;
-            string line = In.ReadLine();
-            AnswerWaiting = false;
-            if (line != null)
+            string line;
+            while ((line = In.ReadLine()) != null)
+            {
                 Write("> " + line);
+                if (line.Trim() == "ok" || line.Trim() == "cancel")
+                    break;
+                Write("answer ok or cancel");
+            }
             return line != null && line.Trim() == "ok";
         }
 

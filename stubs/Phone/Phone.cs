@@ -108,10 +108,13 @@ namespace Microsoft.Phone.Controls
         internal override bool SelectsFirst { get { return true; } }
     }
 
-    // Fetches pages over HTTP with one cookie store for every browser, as the phone's browser does.
+    // Fetches pages over HTTP, following redirects, with one cookie store for every browser that is kept
+    // in the device's data folder, as the phone's browser keeps its cookies.
     public class WebBrowser : Control
     {
-        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer() });
+        private static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseCookies = false, AllowAutoRedirect = false });
+        private static CookieContainer cookies;
+        private static string cookieFile;
         private Uri source;
         private string html = "";
 
@@ -120,14 +123,46 @@ namespace Microsoft.Phone.Controls
         public Uri Source { get { return source; } set { Navigate(value); } }
         public string SaveToString() { return html; }
 
+        private static CookieContainer Cookies()
+        {
+            string file = System.IO.Path.Combine(Device.DataFolder, "cookies.txt");
+            if (file == cookieFile)
+                return cookies;
+            cookies = new CookieContainer();
+            cookieFile = file;
+            if (System.IO.File.Exists(file))
+                foreach (string[] c in System.IO.File.ReadAllLines(file).Select(l => l.Split('\t')))
+                    cookies.Add(new Cookie(c[0], c[1], c[2], c[3]));
+            return cookies;
+        }
+
         public void Navigate(Uri uri)
         {
             source = uri;
             Device.Work(async () =>
             {
-                HttpResponseMessage response = await client.GetAsync(uri);
+                HttpResponseMessage response;
+                for (int hops = 0; ; hops++)
+                {
+                    var request = new HttpRequestMessage(HttpMethod.Get, uri);
+                    lock (client)
+                        if (Cookies().GetCookieHeader(uri) != "")
+                            request.Headers.Add("Cookie", cookies.GetCookieHeader(uri));
+                    response = await client.SendAsync(request);
+                    lock (client)
+                        if (response.Headers.TryGetValues("Set-Cookie", out IEnumerable<string> set))
+                        {
+                            foreach (string c in set)
+                                Cookies().SetCookies(uri, c);
+                            System.IO.Directory.CreateDirectory(Device.DataFolder);
+                            System.IO.File.WriteAllLines(cookieFile, cookies.GetAllCookies().Select(c => c.Name + "\t" + c.Value + "\t" + c.Path + "\t" + c.Domain));
+                        }
+                    if ((int)response.StatusCode / 100 != 3 || response.Headers.Location == null || hops == 10)
+                        break;
+                    uri = new Uri(uri, response.Headers.Location);
+                }
                 string text = await response.Content.ReadAsStringAsync();
-                Uri final = response.RequestMessage.RequestUri;
+                Uri final = uri;
                 Device.Post(() =>
                 {
                     source = final;
