@@ -1098,10 +1098,7 @@ namespace CloudTaobao
             }
             catch (InValidSessionException e)
             {
-                Deployment.Current.Dispatcher.BeginInvoke(delegate()
-                {
-                    MessageBox.Show("未知错误");
-                });
+                handleInValidSessionException();
             }
             catch (System.Exception e)
             {
