@@ -90,7 +90,8 @@ namespace StandIn
             finally { onUiThread = was; }
         }
 
-        // Runs queued UI work until none has come, and no request has been in flight, for a quiet time.
+        // Runs queued UI work until none has come, no request has been in flight and no callback has
+        // waited for a thread, for a quiet time.
         public static void Pump(int quietMilliseconds = 300, int maxMilliseconds = 20000)
         {
             var start = DateTime.UtcNow;
@@ -103,6 +104,8 @@ namespace StandIn
                         next = queue.Dequeue();
                 if (next != null) { Run(next); continue; }
                 bool quiet;
+                if (ThreadPool.PendingWorkItemCount > 0)
+                    Touch();
                 lock (queue) quiet = Volatile.Read(ref busy) == 0 && (DateTime.UtcNow - lastActivity).TotalMilliseconds >= quietMilliseconds;
                 if (quiet)
                     return;
