@@ -13,8 +13,6 @@ namespace System.Windows.Controls
 {
     public class Control : FrameworkElement
     {
-        public bool IsEnabled { get; set; } = true;
-        public Brush Background { get; set; }
         public bool Focus() { return true; }
         protected virtual void OnKeyDown(KeyEventArgs e) { }
         internal void RaiseKeyDown(KeyEventArgs e) { OnKeyDown(e); }
@@ -44,11 +42,10 @@ namespace System.Windows.Controls
     public class CheckBox : ContentControl
     {
         public bool? IsChecked { get; set; } = false;
-        public event RoutedEventHandler Click, Checked, Unchecked;
+        public event RoutedEventHandler Click;
         internal void OnClick()
         {
             IsChecked = IsChecked != true;
-            (IsChecked == true ? Checked : Unchecked)?.Invoke(this, new RoutedEventArgs());
             Click?.Invoke(this, new RoutedEventArgs());
         }
     }
@@ -101,14 +98,12 @@ namespace System.Windows.Controls
     {
         public Panel() { Children = new UIElementCollection(this); }
         public UIElementCollection Children { get; }
-        public Brush Background { get; set; }
         internal override IEnumerable<object> LogicalChildren { get { return Children; } }
         internal override void AddChild(object child) { Children.Add((UIElement)child); }
     }
 
     public class Grid : Panel { }
     public class StackPanel : Panel { }
-    public class Canvas : Panel { }
 
     public class Border : FrameworkElement
     {

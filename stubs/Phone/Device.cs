@@ -1,7 +1,6 @@
 // Stand-in for the phone itself as the SDK sees it: the UI thread's queue, the screen's message boxes
 // and the user's answers, the app's isolated storage folder, and the network work in flight.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -18,7 +17,6 @@ namespace StandIn
         private static readonly Queue<Action> queue = new Queue<Action>();
         private static int busy;
         private static DateTime lastActivity = DateTime.UtcNow;
-        [ThreadStatic] private static bool onUiThread;
 
         public static TextWriter Out = Console.Out;
         public static TextReader In = Console.In;
@@ -37,8 +35,6 @@ namespace StandIn
                     }));
             }));
         }
-
-        internal static bool OnUiThread { get { return onUiThread; } }
 
         public static void Write(string line) { lock (queue) Out.WriteLine(line); }
 
@@ -78,8 +74,6 @@ namespace StandIn
         // Runs an action as the UI thread does: an exception that the app leaves unhandled ends it.
         public static void Run(Action action)
         {
-            bool was = onUiThread;
-            onUiThread = true;
             try { action(); }
             catch (Exception e) when (!(e is AppEndedException))
             {
@@ -87,7 +81,6 @@ namespace StandIn
                 if (Application.Current == null || !Application.Current.Handle(inner))
                     throw new AppEndedException(inner);
             }
-            finally { onUiThread = was; }
         }
 
         // Runs queued UI work until none has come, no request has been in flight and no callback has
@@ -135,7 +128,7 @@ namespace StandIn
 namespace System.IO.IsolatedStorage
 {
     // The app's settings, kept in a file in the device's data folder so that they survive a restart.
-    public sealed class IsolatedStorageSettings : IEnumerable<KeyValuePair<string, object>>
+    public sealed class IsolatedStorageSettings
     {
         private static IsolatedStorageSettings current;
         private readonly string file;
@@ -163,10 +156,6 @@ namespace System.IO.IsolatedStorage
         }
 
         public object this[string key] { get { return values[key]; } set { values[key] = value; } }
-        public int Count { get { return values.Count; } }
-        public bool Contains(string key) { return values.ContainsKey(key); }
-        public void Add(string key, object value) { values.Add(key, value); }
-        public bool Remove(string key) { return values.Remove(key); }
 
         public bool TryGetValue<T>(string key, out T value)
         {
@@ -180,8 +169,5 @@ namespace System.IO.IsolatedStorage
             Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(file)));
             File.WriteAllText(file, JsonSerializer.Serialize(values));
         }
-
-        public IEnumerator<KeyValuePair<string, object>> GetEnumerator() { return values.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 }

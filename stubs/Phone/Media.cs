@@ -13,7 +13,6 @@ namespace System.Windows.Media
     {
         public ImageSource ImageSource { get; set; }
         public Stretch Stretch { get; set; }
-        public override string ToString() { return ImageSource == null ? "" : ImageSource.ToString(); }
     }
 
     public class ImageSource : DependencyObject { }
@@ -23,9 +22,8 @@ namespace System.Windows.Media.Imaging
 {
     public class BitmapImage : ImageSource
     {
-        public BitmapImage() { }
         public BitmapImage(Uri uriSource) { UriSource = uriSource; }
-        public Uri UriSource { get; set; }
+        public Uri UriSource { get; }
         public override string ToString() { return UriSource == null ? "" : UriSource.OriginalString; }
     }
 }

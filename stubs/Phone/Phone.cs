@@ -34,7 +34,6 @@ namespace Microsoft.Phone.Controls
     public class PhoneApplicationFrame : ContentControl
     {
         private readonly Stack<PhoneApplicationPage> backStack = new Stack<PhoneApplicationPage>();
-        public event EventHandler<NavigationEventArgs> Navigated;
         public bool CanGoBack { get { return backStack.Count > 0; } }
 
         public bool Navigate(Uri source)
@@ -80,9 +79,7 @@ namespace Microsoft.Phone.Controls
                     backStack.Push(old);
             }
             Content = page;
-            var e = new NavigationEventArgs(page, uri) { NavigationMode = mode };
-            Navigated?.Invoke(this, e);
-            page.NavigatedTo(e);
+            page.NavigatedTo(new NavigationEventArgs(page, uri) { NavigationMode = mode });
             Xaml.RaiseLoaded(page);
         }
     }
@@ -194,7 +191,6 @@ namespace Microsoft.Phone.Shell
     {
         public string Text { get; set; }
         public Uri IconUri { get; set; }
-        public bool IsEnabled { get; set; } = true;
         public event EventHandler Click;
         internal void OnClick() { Click?.Invoke(this, EventArgs.Empty); }
     }

@@ -56,9 +56,6 @@ namespace System.Windows
 
         public string Name { get; set; }
         public Thickness Margin { get; set; }
-        public double Width { get; set; }
-        public double Height { get; set; }
-        public object Tag { get; set; }
         public FrameworkElement Parent { get; internal set; }
         public object DataContext
         {
@@ -138,9 +135,7 @@ namespace System.Windows.Threading
 {
     public class Dispatcher
     {
-        public bool CheckAccess() { return Device.OnUiThread; }
         public void BeginInvoke(Action a) { Device.Post(a); }
-        public void BeginInvoke(Delegate d, params object[] args) { Device.Post(() => d.DynamicInvoke(args)); }
     }
 }
 

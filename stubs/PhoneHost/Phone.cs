@@ -255,13 +255,13 @@ namespace PhoneHost
                 }
             switch (found)
             {
-                case Button b when b.IsEnabled:
+                case Button b:
                     b.OnClick();
                     break;
-                case CheckBox c when c.IsEnabled:
+                case CheckBox c:
                     c.OnClick();
                     break;
-                case ApplicationBarIconButton a when a.IsEnabled:
+                case ApplicationBarIconButton a:
                     a.OnClick();
                     break;
                 case FrameworkElement item when item.Parent is Selector s:
