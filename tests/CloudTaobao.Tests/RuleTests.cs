@@ -92,7 +92,7 @@ public class RuleTests
     {
         var rate = new TradeRate { result = result, reply = reply };
         Assert.Equal(["images/left_" + colour + ".png", "images/top_" + colour + ".png", "images/center_" + colour + ".png", "images/bottom_" + colour + ".png"],
-            [rate.leftPic, rate.topPic, rate.centerPic.ToString(), rate.bottomPic]);
+            [rate.leftPic, rate.topPic, ((System.Windows.Media.ImageBrush)rate.centerPic).ImageSource.ToString(), rate.bottomPic]);
         Assert.Equal(shown, rate.hasReply);
     }
 
