@@ -38,7 +38,7 @@ namespace Microsoft.Phone.Controls
 
         public bool Navigate(Uri source)
         {
-            Device.Post(() => Show(Open(source), source, NavigationMode.New));
+            Device.Post(() => Show(Open(source), source, true));
             return true;
         }
 
@@ -46,7 +46,7 @@ namespace Microsoft.Phone.Controls
         {
             if (!CanGoBack)
                 throw new InvalidOperationException("No entries in the back stack");
-            Device.Post(() => { PhoneApplicationPage page = backStack.Pop(); Show(page, page.Uri, NavigationMode.Back); });
+            Device.Post(() => { PhoneApplicationPage page = backStack.Pop(); Show(page, page.Uri, false); });
         }
 
         private PhoneApplicationPage Open(Uri source)
@@ -70,16 +70,16 @@ namespace Microsoft.Phone.Controls
             return page;
         }
 
-        private void Show(PhoneApplicationPage page, Uri uri, NavigationMode mode)
+        private void Show(PhoneApplicationPage page, Uri uri, bool forward)
         {
             if (Content is PhoneApplicationPage old)
             {
-                old.NavigatedFrom(new NavigationEventArgs(page, uri) { NavigationMode = mode });
-                if (mode == NavigationMode.New)
+                old.NavigatedFrom(new NavigationEventArgs(page, uri));
+                if (forward)
                     backStack.Push(old);
             }
             Content = page;
-            page.NavigatedTo(new NavigationEventArgs(page, uri) { NavigationMode = mode });
+            page.NavigatedTo(new NavigationEventArgs(page, uri));
             Xaml.RaiseLoaded(page);
         }
     }

@@ -34,10 +34,7 @@ namespace System.Windows
     public class RoutedEventArgs : EventArgs { }
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
 
-    public class DependencyObject
-    {
-        public Dispatcher Dispatcher { get { return Deployment.Current.Dispatcher; } }
-    }
+    public class DependencyObject { }
 
     public class UIElement : DependencyObject
     {
@@ -141,14 +138,11 @@ namespace System.Windows.Threading
 
 namespace System.Windows.Navigation
 {
-    public enum NavigationMode { New, Back }
-
     public class NavigationEventArgs : EventArgs
     {
         public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
         public object Content { get; }
         public Uri Uri { get; }
-        public NavigationMode NavigationMode { get; internal set; }
     }
 
     public sealed class NavigationContext
