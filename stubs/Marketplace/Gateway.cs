@@ -23,9 +23,8 @@ public sealed partial class Server
     static bool SignOk(Dictionary<string, string> q)
     {
         var ps = q.Where(p => p.Key != "sign").OrderBy(p => p.Key, StringComparer.Ordinal);
-        string S(bool all) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(
-            "YOUR_APP_SECRET" + string.Concat(ps.Where(p => all || p.Value != "").Select(p => p.Key + p.Value)) + "YOUR_APP_SECRET")));
-        return q.TryGetValue("sign", out var s) && (s == S(true) || s == S(false));
+        return q.TryGetValue("sign", out var s) && s == Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(
+            "YOUR_APP_SECRET" + string.Concat(ps.Select(p => p.Key + p.Value)) + "YOUR_APP_SECRET")));
     }
 
     static decimal P(XElement i) => decimal.Parse(A(i, "p"), Inv);
@@ -56,12 +55,9 @@ public sealed partial class Server
             "stuff_status" => A(i, "ss", "new"),
             "type" => "fixed",
             "num" => A(i, "n", "50"),
-            "cid" => A(i, "cid") ?? A(s, "cid"),
             "pic_url" => $"http://img.taobao.com/bao/{id}.jpg",
             "wap_detail_url" => $"http://a.m.taobao.com/i{id}.htm",
             "click_url" => "http://s.click.taobao.com/t?iid=" + id,
-            "commission" => M(Com(i)),
-            "delist_time" => T(Delist(i)),
             "location" => new[] { X("city", A(s, "city")), X("state", A(s, "state")) },
             "wap_desc" => i.Element("d")?.Value ?? $"{A(i, "t")}\n\n{A(s, "state")}{A(s, "city")}发货\n\n\n欢迎咨询旺旺：{A(s, "nick")}",
             _ => null
@@ -86,10 +82,6 @@ public sealed partial class Server
             "tid" => A(t, "tid"),
             "status" => A(t, "st", "TRADE_FINISHED"),
             "seller_nick" => A(i.Parent, "nick"),
-            "buyer_nick" => A(t.Parent, "nick"),
-            "created" => T(D(t)),
-            "payment" or "total_fee" => M(P(i) + (A(i, "fp") == "seller" ? 0 : 12)),
-            "num" => "1",
             _ => IF(i, f)
         };
     }
@@ -116,7 +108,7 @@ public sealed partial class Server
             if (G("app_key") != Key) throw Bad("应用不存在：" + G("app_key"), 29, "Invalid app Key");
             if (!SignOk(q)) throw Bad("签名错误", 25, "Invalid signature");
             string m = G("method") ?? "", nick = null;
-            if (m is "taobao.trades.bought.get" or "taobao.wangwang.eservice.chatpeers.get" or "taobao.wangwang.eservice.chatlog.get"
+            if (m is "taobao.trades.bought.get" or "taobao.logistics.trace.search" or "taobao.wangwang.eservice.chatpeers.get" or "taobao.wangwang.eservice.chatlog.get"
                 && !sessions.TryGetValue(G("session") ?? "", out nick))
                 throw Bad("会话无效或已过期，请重新登录", 27, "Invalid session");
             var r = X(m.Replace("taobao.", "").Replace('.', '_') + "_response");
@@ -127,7 +119,7 @@ public sealed partial class Server
             {
                 case "taobao.user.get":
                     var u = U(G("nick")) ?? throw Bad("用户不存在：" + G("nick"));
-                    r.Add(X("user", Pick(fields.Length > 0 ? fields : ["uid", "nick", "created", "buyer_credit", "seller_credit", "location", "avatar", "email"], f => UF(u, f))));
+                    r.Add(X("user", Pick(fields, f => UF(u, f))));
                     break;
                 case "taobao.items.search":
                     var words = (G("q") ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -144,7 +136,6 @@ public sealed partial class Server
                         };
                     l = (G("order_by") switch
                     {
-                        null => s,
                         "popularity:desc" => s.OrderByDescending(x => int.Parse(A(x, "v")) * Cr(x.Parent, "seller", 0)),
                         "price:asc" => s.OrderBy(P),
                         "seller_credit:desc" => s.OrderByDescending(x => Cr(x.Parent, "seller", 1)),
@@ -159,11 +150,10 @@ public sealed partial class Server
                     break;
                 case "taobao.item.get":
                     i = Item(G("num_iid")) ?? throw Bad("商品不存在：" + G("num_iid"));
-                    r.Add(X("item", Pick(fields.Length > 0 ? fields : ["num_iid", "title", "nick", "price"], f => IF(i, f))));
+                    r.Add(X("item", Pick(fields, f => IF(i, f))));
                     break;
                 case "taobao.trades.bought.get":
                     l = trades.Where(t => A(t.Parent, "nick") == nick).OrderByDescending(D).ToList();
-                    if (fields.Length == 0) fields = ["tid", "status", "seller_nick", "num_iid", "orders.title"];
                     r.Add(X("total_results", l.Count));
                     var of = fields.Where(f => f.StartsWith("orders.")).Select(f => f[7..]).ToList();
                     l = Paged(l, G, 40).Select(t => X("trade", Pick(fields.Where(f => !f.StartsWith("orders")), f => TF(t, f)),
@@ -171,7 +161,7 @@ public sealed partial class Server
                     if (l.Count > 0) r.Add(X("trades", l));
                     break;
                 case "taobao.logistics.trace.search":
-                    var tr = trades.FirstOrDefault(t => A(t, "tid") == G("tid"));
+                    var tr = trades.FirstOrDefault(t => A(t, "tid") == G("tid") && A(t.Parent, "nick") == nick);
                     if (tr == null || (string)TF(tr, "seller_nick") != G("seller_nick")) throw Bad("交易不存在或卖家不符：" + G("tid"));
                     if (A(tr, "st") is "WAIT_SELLER_SEND_GOODS" or "WAIT_BUYER_PAY") throw Bad("卖家尚未发货，暂无物流信息");
                     var co = A(tr, "co", "圆通速递");
@@ -183,9 +173,7 @@ public sealed partial class Server
                     break;
                 case "taobao.taobaoke.items.get":
                     l = items.Where(x => A(x, "t").Contains(G("keyword") ?? "", StringComparison.OrdinalIgnoreCase)).ToList();
-                    if (l.Count == 0) l = items;
                     if (G("sort") == "commissionNum_desc") l = l.OrderByDescending(Com).ToList();
-                    if (fields.Length == 0) fields = ["num_iid", "title", "pic_url", "click_url", "price"];
                     r.Add(X("total_results", l.Count));
                     l = Paged(l, G, 40);
                     if (l.Count > 0) r.Add(X("taobaoke_items", l.Select(x => X("taobaoke_item", Pick(fields, f => IF(x, f))))));

@@ -117,7 +117,7 @@ public sealed partial class Server : IDisposable
         lock (this)
             if (url == "gw.api.taobao.com/router/rest") { type = "text/xml"; text = "<?xml version=\"1.0\" encoding=\"utf-8\"?>" + Api(q).ToString(SaveOptions.DisableFormatting); }
             else if (url == "api.m.taobao.com/rest/api2.do") { type = "application/json"; text = Mobile(q); Keep(); }
-            else text = Page(c, url, q, body, ref code, ref type);
+            else text = Page(c, url, q, body, ref code);
         var b = Encoding.UTF8.GetBytes(text);
         c.Response.StatusCode = code;
         c.Response.ContentType = type + "; charset=utf-8";
@@ -179,7 +179,7 @@ public sealed partial class Server : IDisposable
         catch { return null; }
     }
 
-    string Page(HttpContext c, string url, Dictionary<string, string> q, string body, ref int code, ref string type)
+    string Page(HttpContext c, string url, Dictionary<string, string> q, string body, ref int code)
     {
         string G(string k) => q.GetValueOrDefault(k, "");
         string sid, user, cc, peer;
@@ -197,10 +197,6 @@ public sealed partial class Server : IDisposable
                 return Html("");
             case "login.m.taobao.com/mtop/bind_app_result.htm":
                 return Html("<p>授权成功，请返回应用</p>");
-            case "wangwang.wap.taobao.com/ww/checkcode.htm":
-                type = "image/svg+xml";
-                codes.TryGetValue(G("sid"), out cc);
-                return $"<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"60\" height=\"24\"><text x=\"6\" y=\"18\">{cc}</text></svg>";
             case Dlg when body == null:
                 sid = c.Request.Cookies["cookie2"] ?? "";
                 if (!signins.TryGetValue(sid, out user)) return Html("<p>请先登录淘宝</p>");
