@@ -8,7 +8,6 @@ using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using System.IO;
 using System.Collections.Generic;
-using System.Diagnostics;
 
 namespace CloudTaobao
 {
@@ -1109,8 +1108,6 @@ namespace CloudTaobao
 
     public partial class App : Application
     {
-        public PhoneApplicationFrame RootFrame { get; private set; }
-
         // nick, top_session, token
         public Dictionary<string, string> sessionInfo;
         // 搜索过滤条件，见filterParams
@@ -1120,7 +1117,6 @@ namespace CloudTaobao
 
         public App()
         {
-            UnhandledException += Application_UnhandledException;
             InitializeComponent();
 
             sessionInfo = new Dictionary<string, string>();
@@ -1133,22 +1129,7 @@ namespace CloudTaobao
             }
             filterParams = new Dictionary<string, string>();
 
-            InitializePhoneApplication();
-        }
-
-        // 未处理的异常结束程序（Utils.Quit即以此退出）
-        private void Application_UnhandledException(object sender, ApplicationUnhandledExceptionEventArgs e)
-        {
-            if (Debugger.IsAttached)
-            {
-                Debugger.Break();
-            }
-        }
-
-        private void InitializePhoneApplication()
-        {
-            RootFrame = new PhoneApplicationFrame();
-            RootVisual = RootFrame;
+            RootVisual = new PhoneApplicationFrame();
         }
     }
 }

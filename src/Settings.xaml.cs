@@ -11,11 +11,6 @@ namespace CloudTaobao
 {
     public partial class Settings : PhoneApplicationPage
     {
-        /// <summary>
-        /// The sizes offered, in the order of the picker's items.
-        /// </summary>
-        private static readonly int[] sizes = { 10, 20, 40 };
-
         public Settings()
         {
             InitializeComponent();
@@ -24,17 +19,32 @@ namespace CloudTaobao
         private void LayoutRoot_Loaded(object sender, RoutedEventArgs e)
         {
             AppSettings settings = new AppSettings();
-            // A saved size that is not offered shows the default, 20.
-            int i = Array.IndexOf(sizes, settings.recordsNum);
-            this.recordsNum.SelectedIndex = i < 0 ? 1 : i;
+            if (settings.recordsNum == 10)
+                this.recordsNum.SelectedIndex = 0;
+            else if (settings.recordsNum == 20)
+                this.recordsNum.SelectedIndex = 1;
+            else if (settings.recordsNum == 40)
+                this.recordsNum.SelectedIndex = 2;
             this.isShowPic.IsChecked = settings.isShowPic;
         }
 
         private void ApplicationBarIconButton_Click(object sender, EventArgs e)
         {
             AppSettings settings = new AppSettings();
-            if (this.recordsNum.SelectedIndex >= 0)
-                settings.recordsNum = sizes[this.recordsNum.SelectedIndex];
+            switch (this.recordsNum.SelectedIndex)
+            {
+                case 0:
+                    settings.recordsNum = 10;
+                    break;
+                case 1:
+                    settings.recordsNum = 20;
+                    break;
+                case 2:
+                    settings.recordsNum = 40;
+                    break;
+                default:
+                    break;
+            }
             settings.isShowPic = this.isShowPic.IsChecked == true;
             this.NavigationService.GoBack();
         }

@@ -15,10 +15,7 @@ namespace Top.Api.Util
         {
             StringBuilder query = new StringBuilder(secret);
             foreach (KeyValuePair<string, string> p in parameters.OrderBy(p => p.Key, StringComparer.Ordinal))
-            {
-                if (!string.IsNullOrEmpty(p.Key))
-                    query.Append(p.Key).Append(p.Value);
-            }
+                query.Append(p.Key).Append(p.Value);
             query.Append(secret);
 
             StringBuilder result = new StringBuilder();

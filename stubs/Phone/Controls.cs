@@ -42,12 +42,7 @@ namespace System.Windows.Controls
     public class CheckBox : ContentControl
     {
         public bool? IsChecked { get; set; } = false;
-        public event RoutedEventHandler Click;
-        internal void OnClick()
-        {
-            IsChecked = IsChecked != true;
-            Click?.Invoke(this, new RoutedEventArgs());
-        }
+        internal void OnClick() { IsChecked = IsChecked != true; }
     }
 
     public class TextBlock : FrameworkElement
@@ -66,9 +61,7 @@ namespace System.Windows.Controls
         {
             foreach (char c in text)
             {
-                Key key = c >= '0' && c <= '9' ? Key.NumPad0 + (c - '0')
-                    : char.ToUpperInvariant(c) >= 'A' && char.ToUpperInvariant(c) <= 'Z' ? Key.A + (char.ToUpperInvariant(c) - 'A')
-                    : c == ' ' ? Key.Space : Key.Unknown;
+                Key key = c >= '0' && c <= '9' ? Key.NumPad0 + (c - '0') : Key.Unknown;
                 var e = new KeyEventArgs(key);
                 RaiseKeyDown(e);
                 if (!e.Handled)
@@ -109,7 +102,6 @@ namespace System.Windows.Controls
     {
         private UIElement child;
         public UIElement Child { get { return child; } set { child = value; Adopt(value); } }
-        public Brush Background { get; set; }
         internal override IEnumerable<object> LogicalChildren { get { return child == null ? new object[0] : new object[] { child }; } }
         internal override void AddChild(object c) { Child = (UIElement)c; }
     }
@@ -152,12 +144,7 @@ namespace System.Windows.Controls
         internal override void AddChild(object child) { Items.Add(child); Adopt(child); OnItemsChanged(); }
     }
 
-    public class SelectionChangedEventArgs : RoutedEventArgs
-    {
-        public SelectionChangedEventArgs(IList removedItems, IList addedItems) { RemovedItems = removedItems; AddedItems = addedItems; }
-        public IList RemovedItems { get; }
-        public IList AddedItems { get; }
-    }
+    public class SelectionChangedEventArgs : RoutedEventArgs { }
 
     public delegate void SelectionChangedEventHandler(object sender, SelectionChangedEventArgs e);
 
@@ -183,10 +170,8 @@ namespace System.Windows.Controls.Primitives
             {
                 if (value == selectedIndex || value < -1 || value >= Items.Count)
                     return;
-                object old = SelectedItem;
                 selectedIndex = value;
-                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(
-                    old == null ? new object[0] : new[] { old }, value == -1 ? new object[0] : new[] { SelectedItem }));
+                SelectionChanged?.Invoke(this, new SelectionChangedEventArgs());
             }
         }
 

@@ -78,8 +78,7 @@ namespace StandIn
             catch (Exception e) when (!(e is AppEndedException))
             {
                 Exception inner = e is System.Reflection.TargetInvocationException && e.InnerException != null ? e.InnerException : e;
-                if (Application.Current == null || !Application.Current.Handle(inner))
-                    throw new AppEndedException(inner);
+                throw new AppEndedException(inner);
             }
         }
 
@@ -155,7 +154,7 @@ namespace System.IO.IsolatedStorage
             }
         }
 
-        public object this[string key] { get { return values[key]; } set { values[key] = value; } }
+        public object this[string key] { set { values[key] = value; } }
 
         public bool TryGetValue<T>(string key, out T value)
         {

@@ -6,7 +6,7 @@ using StandIn;
 
 namespace System.Windows.Media
 {
-    public enum Stretch { None, Fill, Uniform, UniformToFill }
+    public enum Stretch { Fill }
     public class Brush : DependencyObject { }
 
     public class ImageBrush : Brush

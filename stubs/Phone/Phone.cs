@@ -23,10 +23,8 @@ namespace Microsoft.Phone.Controls
         internal Uri Uri;
 
         protected virtual void OnNavigatedTo(NavigationEventArgs e) { }
-        protected virtual void OnNavigatedFrom(NavigationEventArgs e) { }
         protected virtual void OnBackKeyPress(CancelEventArgs e) { }
         internal void NavigatedTo(NavigationEventArgs e) { OnNavigatedTo(e); }
-        internal void NavigatedFrom(NavigationEventArgs e) { OnNavigatedFrom(e); }
         internal bool BackKeyPress() { var e = new CancelEventArgs(); OnBackKeyPress(e); return e.Cancel; }
     }
 
@@ -72,14 +70,10 @@ namespace Microsoft.Phone.Controls
 
         private void Show(PhoneApplicationPage page, Uri uri, bool forward)
         {
-            if (Content is PhoneApplicationPage old)
-            {
-                old.NavigatedFrom(new NavigationEventArgs(page, uri));
-                if (forward)
-                    backStack.Push(old);
-            }
+            if (Content is PhoneApplicationPage old && forward)
+                backStack.Push(old);
             Content = page;
-            page.NavigatedTo(new NavigationEventArgs(page, uri));
+            page.NavigatedTo(new NavigationEventArgs(uri));
             Xaml.RaiseLoaded(page);
         }
     }
@@ -87,14 +81,12 @@ namespace Microsoft.Phone.Controls
     public class PanoramaItem : ContentControl { public object Header { get; set; } }
     public class Panorama : Selector
     {
-        public object Title { get; set; }
         internal override bool SelectsFirst { get { return true; } }
     }
 
     public class PivotItem : ContentControl { public object Header { get; set; } }
     public class Pivot : Selector
     {
-        public object Title { get; set; }
         internal override bool SelectsFirst { get { return true; } }
     }
 
@@ -116,7 +108,6 @@ namespace Microsoft.Phone.Controls
         private string html = "";
 
         public event EventHandler<NavigationEventArgs> Navigated;
-        public bool IsScriptEnabled { get; set; }
         public Uri Source { get { return source; } set { Navigate(value); } }
         public string SaveToString() { return html; }
 
@@ -164,7 +155,7 @@ namespace Microsoft.Phone.Controls
                 {
                     source = final;
                     html = text;
-                    Navigated?.Invoke(this, new NavigationEventArgs(null, final));
+                    Navigated?.Invoke(this, new NavigationEventArgs(final));
                 });
             });
         }
@@ -182,7 +173,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBar : IApplicationBar, IAddChild
     {
         public bool IsVisible { get; set; } = true;
-        public bool IsMenuEnabled { get; set; }
         public System.Collections.IList Buttons { get; } = new List<ApplicationBarIconButton>();
         void IAddChild.AddChild(object child) { Buttons.Add(child); }
     }
@@ -190,7 +180,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBarIconButton
     {
         public string Text { get; set; }
-        public Uri IconUri { get; set; }
         public event EventHandler Click;
         internal void OnClick() { Click?.Invoke(this, EventArgs.Empty); }
     }

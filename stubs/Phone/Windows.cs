@@ -10,13 +10,12 @@ namespace System.Windows
 {
     public enum Visibility { Visible, Collapsed }
     public enum MessageBoxButton { OK, OKCancel }
-    public enum MessageBoxResult { None, OK, Cancel, Yes, No }
+    public enum MessageBoxResult { OK, Cancel }
 
     public struct Thickness
     {
         public double Left, Top, Right, Bottom;
         public Thickness(double left, double top, double right, double bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
-        public override string ToString() { return Left + "," + Top + "," + Right + "," + Bottom; }
     }
 
     public struct Duration
@@ -83,28 +82,13 @@ namespace System.Windows
         public DependencyObject LoadContent() { return Xaml.LoadTemplate(this); }
     }
 
-    public class ApplicationUnhandledExceptionEventArgs : EventArgs
-    {
-        public ApplicationUnhandledExceptionEventArgs(Exception ex, bool handled) { ExceptionObject = ex; Handled = handled; }
-        public Exception ExceptionObject { get; set; }
-        public bool Handled { get; set; }
-    }
-
     public class Application
     {
         public Application() { Current = this; }
         public static Application Current { get; private set; }
         public UIElement RootVisual { get; set; }
-        public event EventHandler<ApplicationUnhandledExceptionEventArgs> UnhandledException;
 
         public static void LoadComponent(object component, Uri resourceLocator) { Xaml.Load(component, resourceLocator); }
-
-        internal bool Handle(Exception e)
-        {
-            var args = new ApplicationUnhandledExceptionEventArgs(e, false);
-            UnhandledException?.Invoke(this, args);
-            return args.Handled;
-        }
     }
 
     public class Deployment
@@ -140,8 +124,7 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(object content, Uri uri) { Content = content; Uri = uri; }
-        public object Content { get; }
+        public NavigationEventArgs(Uri uri) { Uri = uri; }
         public Uri Uri { get; }
     }
 
@@ -154,7 +137,6 @@ namespace System.Windows.Navigation
     {
         private readonly Microsoft.Phone.Controls.PhoneApplicationFrame frame;
         internal NavigationService(Microsoft.Phone.Controls.PhoneApplicationFrame frame) { this.frame = frame; }
-        public bool CanGoBack { get { return frame.CanGoBack; } }
         public bool Navigate(Uri source) { return frame.Navigate(source); }
         public void GoBack() { frame.GoBack(); }
     }
@@ -162,7 +144,7 @@ namespace System.Windows.Navigation
 
 namespace System.Windows.Input
 {
-    public enum Key { None, Back, Enter, Space, D0, D1, D2, D3, D4, D5, D6, D7, D8, D9, A, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z, NumPad0, NumPad1, NumPad2, NumPad3, NumPad4, NumPad5, NumPad6, NumPad7, NumPad8, NumPad9, Unknown }
+    public enum Key { Back, NumPad0, NumPad1, NumPad2, NumPad3, NumPad4, NumPad5, NumPad6, NumPad7, NumPad8, NumPad9, Unknown }
 
     public class KeyEventArgs : RoutedEventArgs
     {
@@ -171,7 +153,7 @@ namespace System.Windows.Input
         public bool Handled { get; set; }
     }
 
-    public enum InputScopeNameValue { Default, Number, TelephoneNumber, Text, Search }
+    public enum InputScopeNameValue { TelephoneNumber }
 
     public class InputScopeName { public InputScopeNameValue NameValue { get; set; } }
 

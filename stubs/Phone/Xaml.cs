@@ -130,14 +130,10 @@ namespace StandIn
                 value = text;
             else if (type == typeof(bool) && bool.TryParse(text, out bool b))
                 value = b;
-            else if (type == typeof(int) && int.TryParse(text, out int i))
-                value = i;
             else if (type == typeof(double) && double.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out double d))
                 value = d;
             else if (type.IsEnum && Enum.TryParse(type, text, true, out object en))
                 value = en;
-            else if (type == typeof(Uri))
-                value = new Uri(text, UriKind.RelativeOrAbsolute);
             else if (type == typeof(ImageSource))
                 value = new BitmapImage(new Uri(text, UriKind.RelativeOrAbsolute));
             else if (type == typeof(Thickness))
