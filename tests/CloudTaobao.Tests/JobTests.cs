@@ -72,15 +72,13 @@ public class JobTests
     [Fact]
     public void J05_Filters_AppliedToSearch_ShownAgain_PriceDigitsOnly()
     {
-        var s = Run(Dir(), "tap 找亲友", "tap 筛选", "show", "type startPrice 1a0", "type endPrice 2000", "select isPrepay 0",
-            "select promotedService 0", "select stuffStatus 0", "select orderBy 1", "tap 确定", "type searchbox 手机", "tap 搜索", "show", "tap 筛选", "show");
+        var s = Run(Dir(), "tap 找亲友", "tap 筛选", "show", "type startPrice 1a0", "type endPrice 2000", "select isCod 0",
+            "select stuffStatus 2", "select orderBy 1", "tap 确定", "type searchbox 手机", "tap 搜索", "show", "tap 筛选", "show");
         Assert.Equal(["startPrice: []", "-", "endPrice: []", "消费者保障: 不限", "货到付款: 不限", "服务: 不限", "新旧程度: 不限", "排序: 人气"], s[3][2..10]);
-        Assert.Empty(s[12]);
-        Assert.Equal(["ItemList: 3 item(s)",
-            "  0: image: http://img.taobao.com/bao/16800000012.jpg | Lumia 800 手机保护套 硅胶软套 | 价格  | 29.00 | 卖家  | 数码港旗舰店 | 销量  | 1580",
-            "  1: image: http://img.taobao.com/bao/16800000018.jpg | 手机移动电源 5000mAh 充电宝 | 价格  | 89.00 | 卖家  | 数码港旗舰店 | 销量  | 740",
-            "  2: image: http://img.taobao.com/bao/16800000002.jpg | 诺基亚 Lumia 710 手机 白色 | 价格  | 1699.00 | 卖家  | 数码港旗舰店 | 销量  | 512"], s[13][3..7]);
-        Assert.Equal(["startPrice: [10]", "-", "endPrice: [2000]", "消费者保障: 是", "货到付款: 不限", "服务: 假一赔三", "新旧程度: 全新", "排序: 价格从低到高"], s[15][2..10]);
+        Assert.Empty(s[11]);
+        Assert.Equal(["ItemList: 1 item(s)",
+            "  0: image: http://img.taobao.com/bao/16800000023.jpg | 闲置 三星 Focus i917 手机 全新未拆 | 价格  | 1099.00 | 卖家  | 阿强二手数码 | 销量  | 5"], s[12][3..5]);
+        Assert.Equal(["startPrice: [10]", "-", "endPrice: [2000]", "消费者保障: 不限", "货到付款: 是", "服务: 不限", "新旧程度: 闲置", "排序: 价格从低到高"], s[14][2..10]);
     }
 
     [Fact]
@@ -174,17 +172,20 @@ public class JobTests
     public void J12_LoginPrompts_OkToLogin_CancelBack_ExpiredSession()
     {
         const string prompt = "[message] 缺少登录信息: 抱歉^_^您需要登录才能使用此功能,是否转向登录页面？ (ok/cancel)";
-        var s = Run(Dir(), "tap 云交易", "cancel", "show", "tap 云心语", "ok", "show", "back", () =>
+        var s = Run(Dir(), "tap 找亲友", "type searchbox 龙井", "tap 搜索", "tap 西湖龙井", "tap 联系卖家", "cancel", "show", "back", "back",
+            "tap 云交易", "cancel", "show", "tap 云心语", "ok", "show", "back", () =>
         {
             Server.ExpireSessions();
             return "tap 云交易";
         });
-        Assert.Equal([prompt], s[1]);
-        Assert.Equal("== MainFunctionPage", s[3][0]);
-        Assert.Equal([prompt], s[4]);
-        Assert.Equal(["== WangWangPage", "云心语 最近联系人", "云淘小宝"], s[6][..3]);
-        Assert.Contains(s[6], l => l.StartsWith("  0: "));
-        Assert.Equal(["[message] Session可能已过期，请后退到主界面重新登录"], s[8]);
+        Assert.Equal([prompt], s[5]);
+        Assert.Equal("== ItemPage", s[7][0]);
+        Assert.Equal([prompt], s[10]);
+        Assert.Equal("== MainFunctionPage", s[12][0]);
+        Assert.Equal([prompt], s[13]);
+        Assert.Equal(["== WangWangPage", "云心语 最近联系人", "云淘小宝"], s[15][..3]);
+        Assert.Contains(s[15], l => l.StartsWith("  0: "));
+        Assert.Equal(["[message] Session可能已过期，请后退到主界面重新登录"], s[17]);
     }
 
     [Fact]
