@@ -62,7 +62,7 @@ namespace CloudTaobao.Util
             {
                 result += p.Key;
                 result += "=";
-                result += p.Value;
+                result += Uri.EscapeDataString(p.Value);
                 result += "&";
             }
 
@@ -84,7 +84,7 @@ namespace CloudTaobao.Util
             txtParams.Add(APP_KEY, appKey);
             txtParams.Add(FORMAT, format);
             txtParams.Add(SIGN_METHOD, MD5);
-            txtParams.Add(TIMESTAMP, DateTime.Now.Millisecond.ToString());
+            txtParams.Add(TIMESTAMP, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 
             txtParams = getSortedDictionary(txtParams);
 

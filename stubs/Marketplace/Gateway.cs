@@ -107,6 +107,8 @@ public sealed partial class Server
         {
             if (G("app_key") != Key) throw Bad("应用不存在：" + G("app_key"), 29, "Invalid app Key");
             if (!SignOk(q)) throw Bad("签名错误", 25, "Invalid signature");
+            if (!DateTime.TryParseExact(G("timestamp"), "yyyy-MM-dd HH:mm:ss", Inv, 0, out var at) || Math.Abs((DateTime.Now - at).TotalMinutes) > 10)
+                throw Arg("timestamp参数无效：" + G("timestamp"));
             string m = G("method") ?? "", nick = null;
             if (m is "taobao.trades.bought.get" or "taobao.logistics.trace.search" or "taobao.wangwang.eservice.chatpeers.get" or "taobao.wangwang.eservice.chatlog.get"
                 && !sessions.TryGetValue(G("session") ?? "", out nick))
