@@ -147,7 +147,7 @@ namespace CloudTaobao
                 str += itemId;
             }
             str += "&to_user=";
-            str += Convert.ToBase64String(Encoding.UTF8.GetBytes(uid));
+            str += Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(uid)));
             hiddenWeb.Navigate(new System.Uri(str));
         }
 
@@ -157,7 +157,11 @@ namespace CloudTaobao
             {
                 string html = hiddenWeb.SaveToString();
                 string imgUrl= wwtool.send(html, uid, MessageContent.Text, itemId);
-                if (imgUrl != "")
+                if (imgUrl == null)
+                {
+                    MessageBox.Show("消息发送失败，请稍后再试");
+                }
+                else if (imgUrl != "")
                 {
                     ValidImg.Source = new BitmapImage(new Uri(imgUrl, UriKind.RelativeOrAbsolute));
                     ValidPanel.Visibility = Visibility.Visible;

@@ -1,9 +1,10 @@
 /*
  * Sends a chat message to a seller through the mobile chat page. send pulls the session id out of
  * that page's HTML. If the page shows a verification code, send returns the code image's address.
- * Otherwise it posts the message at once. The fields carry the session, recipient, message and
- * item from send to sendMsg, so send must run first. sendMsg can be called again later with the
- * code the user typed.
+ * Otherwise it posts the message at once and returns "". It returns null when the page holds no
+ * session id or cannot be read, or there is no network. The fields carry the session, recipient,
+ * message and item from send to sendMsg, so send must run first. sendMsg can be called again later
+ * with the code the user typed.
  */
 using System;
 using System.Collections.Generic;
@@ -12,6 +13,7 @@ using System.Net;
 using System.IO;
 using Top.Api.Util;
 using System.Net.NetworkInformation;
+using System.Windows;
 
 namespace CloudTaobao.Util
 {
@@ -50,14 +52,14 @@ namespace CloudTaobao.Util
             try
             {
                 // The lowercase marker is tried first and the uppercase one second. If neither is
-                // found there is no session, and the method returns "".
+                // found there is no session, and the method returns null.
                 int i = html.IndexOf("sid");
                 if (i == -1)
                 {
                     i = html.IndexOf("SID");   
                     if (i == -1)
                     {
-                        return "";
+                        return null;
                     }
                 }
                     
@@ -73,9 +75,10 @@ namespace CloudTaobao.Util
                 i = html.IndexOf("校验码");
                 if (i != -1)
                 {
-                    // Only the 200 characters after the marker are searched. Substring(5, …) skips
-                    // the five characters src=" to take the address up to its closing quote.
-                    i = html.IndexOf("src=", i, 200);
+                    // Only the 200 characters after the marker (fewer at the page's end) are searched.
+                    // Substring(5, …) skips the five characters src=" to take the address up to its
+                    // closing quote.
+                    i = html.IndexOf("src=", i, Math.Min(200, html.Length - i));
                     if (i != -1)
                     {
                         str = html.Substring(i);
@@ -90,13 +93,13 @@ namespace CloudTaobao.Util
             }
             catch (Exception)
             {
-                return "";
+                return null;
             }
          }
 
         /// <summary>
         /// Throws NetException when no network is available. Otherwise it returns at once, and the
-        /// post and the response both finish later on callbacks.
+        /// post and the response both finish later on callbacks; a failed post shows a message.
         /// </summary>
         public void sendMsg(string validcode = "")
         {
@@ -119,12 +122,12 @@ namespace CloudTaobao.Util
                 // 建立请求
                 using (StreamWriter s = new StreamWriter(postStream))
                 {
-                    // The recipient is sent as Base64 of its UTF-8 bytes. sid is sent both in the
-                    // query string and as wapCheckId.
+                    // The recipient is sent as Base64 of its UTF-8 bytes; it and the message are
+                    // escaped. sid is sent both in the query string and as wapCheckId.
                     string data = "action=wap_ww_action" +
-                        "&item_id=" + itemId + "&itemNumId=" + itemId + "&toUser=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(toUser)) +
+                        "&item_id=" + itemId + "&itemNumId=" + itemId + "&toUser=" + Uri.EscapeDataString(Convert.ToBase64String(Encoding.UTF8.GetBytes(toUser))) +
                         "&firstMsg=false" +
-                        "&wwMsg=" + msg +
+                        "&wwMsg=" + Uri.EscapeDataString(msg) +
                         "&checkCode=" + validcode +
                         "&wapCheckId=" + sid +
                         "&event_submit_do_send_message=%E5%8F%91%E6%B6%88%E6%81%AF";
@@ -136,17 +139,26 @@ namespace CloudTaobao.Util
                 // 发送请求
                 request.BeginGetResponse((a) =>
                 {
-                    WebResponse res = request.EndGetResponse(a);
-                   
-
-                    Stream resStream = res.GetResponseStream();
-
-                    using (StreamReader s = new StreamReader(resStream))
+                    try
                     {
-                        string data = s.ReadToEnd();
-                        data += "end";
-                    }
+                        WebResponse res = request.EndGetResponse(a);
 
+
+                        Stream resStream = res.GetResponseStream();
+
+                        using (StreamReader s = new StreamReader(resStream))
+                        {
+                            string data = s.ReadToEnd();
+                            data += "end";
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(() =>
+                        {
+                            MessageBox.Show("消息发送失败，请稍后再试");
+                        });
+                    }
                 }, null);
 
             }, null);

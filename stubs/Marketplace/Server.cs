@@ -95,14 +95,15 @@ public sealed partial class Server : IDisposable
     static string Html(string body) => $"<!DOCTYPE html><html><head><meta charset=\"utf-8\"><title>淘宝</title></head><body>{body}</body></html>";
     bool Chatted(string a, string b) => msgs.Any(m => m.F == a && m.T == b || m.F == b && m.T == a);
 
-    static Dictionary<string, string> Q(string raw, bool esc = true)
+    // Query strings and form bodies, decoded as forms are: %XX and + for a space.
+    static Dictionary<string, string> Q(string raw)
     {
         var d = new Dictionary<string, string>();
         foreach (var p in raw.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries))
         {
             int k = p.IndexOf('=');
             string n = k < 0 ? p : p[..k], v = k < 0 ? "" : p[(k + 1)..];
-            d.TryAdd(esc ? Uri.UnescapeDataString(n) : n, esc ? Uri.UnescapeDataString(v) : v);
+            d.TryAdd(WebUtility.UrlDecode(n), WebUtility.UrlDecode(v));
         }
         return d;
     }
@@ -172,7 +173,7 @@ public sealed partial class Server : IDisposable
     {
         try
         {
-            var p = Encoding.UTF8.GetString(Convert.FromBase64String(b64.Replace(' ', '+')));
+            var p = Encoding.UTF8.GetString(Convert.FromBase64String(b64));
             p = p.StartsWith("cntaobao") ? p[8..] : p;
             return U(p) == null ? null : p;
         }
@@ -211,11 +212,10 @@ public sealed partial class Server : IDisposable
                 return Html($"<form method=\"post\" action=\"http://{Dlg}?_input_charset=utf-8&amp;sid={sid}\"><p>{H(user)} 与 {H(peer)} 对话</p>{check}"
                     + "<p><textarea name=\"wwMsg\"></textarea></p><p><input type=\"submit\" value=\"发消息\"/></p></form><p>为了您的账户安全，请勿在旺旺中透露密码、银行卡号等信息。</p>");
             case Dlg:
-                var f = Q(body, false);
+                var f = Q(body);
                 sid = q.GetValueOrDefault("sid") ?? f.GetValueOrDefault("wapCheckId", "");
                 if (!signins.TryGetValue(sid, out user)) return Html("<p>会话已失效，请重新登录</p>");
-                int a = body.IndexOf("wwMsg="), e = body.LastIndexOf("&checkCode=");
-                var msg = a >= 0 && e > a ? body[(a + 6)..e] : f.GetValueOrDefault("wwMsg", "");
+                var msg = f.GetValueOrDefault("wwMsg", "");
                 if ((peer = Peer(f.GetValueOrDefault("toUser", ""))) == null || msg == "") return Html("<p>消息未发送</p>");
                 if (!Chatted(user, peer) && (!codes.TryGetValue(sid, out cc) || cc != f.GetValueOrDefault("checkCode")))
                 {

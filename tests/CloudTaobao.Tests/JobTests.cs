@@ -144,16 +144,16 @@ public class JobTests
     {
         var s = Run(SignedIn(), "tap 找亲友", "type searchbox 龙井", "tap 搜索", "tap 西湖龙井", "tap 联系卖家", "type MessageContent 请问有货吗", "tap 发送", "show",
             () => "type ValidCode " + Log().Last(l => l.StartsWith("check code for 云淘小宝 -> 西湖茶庄: ")).Split(": ")[1], "tap 发送", "back", "tap 联系卖家", "show",
-            "back", "back", "back", "tap 云心语", "tap 数码港旗舰店", "type MessageContent 谢谢老板", "tap 发送", "show", "back", "tap 数码港旗舰店", "show");
+            "back", "back", "back", "tap 云心语", "tap 数码港旗舰店", "type MessageContent 黑色&白色各一件，谢谢老板", "tap 发送", "show", "back", "tap 数码港旗舰店", "show");
         Assert.Equal(["== MessagePage", "西湖茶庄", "MessageList: 0 item(s)", "校验码"], s[8][..4]);
         Assert.StartsWith("image: http://wangwang.wap.taobao.com/ww/checkcode.htm?sid=", s[8][4]);
         Assert.Equal(["MessageList: 1 item(s)"], s[13][2..3]);
         Assert.EndsWith(" | 请问有货吗", s[13][3]);
         Assert.DoesNotContain("校验码", s[21]);
-        Assert.EndsWith(" | 谢谢老板", s[21].Last(l => l.StartsWith("  ")));
-        Assert.EndsWith(" | 谢谢老板", s[24].Last(l => l.StartsWith("  ")));
+        Assert.EndsWith(" | 黑色&白色各一件，谢谢老板", s[21].Last(l => l.StartsWith("  ")));
+        Assert.EndsWith(" | 黑色&白色各一件，谢谢老板", s[24].Last(l => l.StartsWith("  ")));
         Assert.Contains("message 云淘小宝 -> 西湖茶庄: 请问有货吗", Log());
-        Assert.Contains("message 云淘小宝 -> 数码港旗舰店: 谢谢老板", Log());
+        Assert.Contains("message 云淘小宝 -> 数码港旗舰店: 黑色&白色各一件，谢谢老板", Log());
     }
 
     [Fact]

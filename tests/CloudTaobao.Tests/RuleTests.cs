@@ -89,12 +89,12 @@ public class RuleTests
     }
 
     [Fact]
-    public void WangwangTool_PageWithoutSid_SendsNothing()
+    public void WangwangTool_PageWithoutSid_SendsNothing_ReturnsNull()
     {
         _ = Server;
         using var stranger = new HttpClient();
         string page = stranger.GetStringAsync("http://wangwang.wap.taobao.com/ww/wap_ww_dialog.htm?to_user=" + Base64("数码港旗舰店")).Result;
-        Assert.Equal("", new WangwangTool().send(page, "数码港旗舰店", "不会发出", ""));
+        Assert.Null(new WangwangTool().send(page, "数码港旗舰店", "不会发出", ""));
         Assert.DoesNotContain(Log(), l => l.EndsWith(": 不会发出"));
     }
 
