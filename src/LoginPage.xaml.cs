@@ -40,6 +40,7 @@ namespace CloudTaobao
                 Stream stream = state.AsyncResponse.GetResponseStream();
                 byte[] buf = new byte[stream.Length];
                 stream.Read(buf, 0, buf.Length);
+                stream.Close();
                 MemoryStream jsonstream = new MemoryStream(buf);
 
                 DataContractJsonSerializer json = new DataContractJsonSerializer(typeof(loginInfo));
@@ -121,6 +122,7 @@ namespace CloudTaobao
                 Stream stream = state.AsyncResponse.GetResponseStream();
                 byte[] buf = new byte[stream.Length];
                 stream.Read(buf, 0, buf.Length);
+                stream.Close();
                 MemoryStream jsonstream = new MemoryStream(buf);
 
                 DataContractJsonSerializer json = new DataContractJsonSerializer(typeof(SessionInfo));

@@ -80,14 +80,10 @@ namespace CloudTaobao.Util
 
                 byte[] bytes = new byte[ReceiveStream.Length];
                 ReceiveStream.Read(bytes, 0, bytes.Length);
-                string result = "";
+                ReceiveStream.Close();
 
-                //遍历获取到的信息数组，存储信息
-                for (int i = 0; i != bytes.Length; ++i)
-                {
-                    char char_temp = (char)bytes[i];
-                    result += char_temp;
-                }
+                //按UTF-8解码获取到的信息数组，存储信息
+                string result = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
 
                 MemoryStream stream1 = new MemoryStream(Encoding.UTF8.GetBytes(result));
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(AutoLoginInfo));

@@ -2,6 +2,7 @@
 using System.Globalization;
 using System.Net;
 using System.Text;
+using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Xml.Linq;
 
@@ -166,7 +167,7 @@ public sealed partial class Server : IDisposable
         }
         else if (!tokens.TryGetValue(J("token"), out nick)) ret = "INVALID_TOKEN::身份认证失败";
         else data = new { ecode = New(), logintime = T(DateTime.Now), nick, sid = New(), topsession = Sess(nick) };
-        return JsonSerializer.Serialize(new { api, data, ret = new[] { ret }, v = "*" });
+        return JsonSerializer.Serialize(new { api, data, ret = new[] { ret }, v = "*" }, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
     }
 
     string Peer(string b64)
