@@ -180,6 +180,8 @@ namespace CloudTaobao
             App app = Application.Current as App;
             // The chosen item reaches ItemPage through the App object, not the URI.
             app.tmpItem = ItemList.SelectedItem as Item;
+            // Cleared so that the same item can be tapped again after coming back.
+            ItemList.SelectedIndex = -1;
             NavigationService.Navigate(new Uri("/ItemPage.xaml", UriKind.Relative));
         }
 

@@ -156,6 +156,7 @@ namespace CloudTaobao
                     // nick are non-empty.
                     if (tr.tid != "" && tr.seller_nick != "")
                         pivotContrl.SelectedIndex = 1;
+                    TradeList.SelectedIndex = -1;
                 }
                 catch (Exception ex)
                 {

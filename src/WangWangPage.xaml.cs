@@ -72,6 +72,7 @@ namespace CloudTaobao
             // The UriBuilder Query getter adds a leading question mark, so contact 123 yields
             // /MessagePage.xaml?uid=123&itemId= with an empty item id.
             builder.Query = "uid=" + (RecentContactorList.SelectedItem as Contactor).UID + "&itemId=";
+            RecentContactorList.SelectedIndex = -1;
             NavigationService.Navigate(new Uri("/MessagePage.xaml"+builder.Query, UriKind.Relative));
         }
     }

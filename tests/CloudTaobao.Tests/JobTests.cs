@@ -90,10 +90,10 @@ public class JobTests
     }
 
     [Fact]
-    public void J07_ItemPage_Details_Description_ReviewPages_ContactSeller_OpenItemPage()
+    public void J07_ItemPage_Details_Description_ReviewPages_ContactSeller_OpenItemPage_ReopenFromResults()
     {
         var s = Run(SignedIn(), "tap 找亲友", "type searchbox Lumia 800 WP7", "tap 搜索", "tap WP7智能手机", "show", "tap 描述", "show", "tap 评论", "show",
-            "tap 下一页", "show", "tap 上一页", "show", "tap 联系卖家", "show", "back", "tap 商品页面", "show");
+            "tap 下一页", "show", "tap 上一页", "show", "tap 联系卖家", "show", "back", "tap 商品页面", "show", "back", "back", "tap WP7智能手机", "show");
         Assert.Equal(["== ItemPage", "pivot: [详情] 描述 评论", "诺基亚 Lumia 800 WP7智能手机 黑色 行货", "image: http://img.taobao.com/bao/16800000001.jpg",
             "价格 ", "2799.00", "卖家 ", "数码港旗舰店", "类型 ", "fixed", "数量 ", "35", "新旧程度 ", "new", "所在地 ", "广东 深圳",
             "快递 ", "0.00", "EMS ", "0.00", "运费承担 ", "seller"], s[5][..22]);
@@ -107,17 +107,19 @@ public class JobTests
         Assert.Equal(["== MessagePage", "数码港旗舰店"], s[15][..2]);
         Assert.Contains(s[15], l => l.EndsWith("| 你好，Lumia 800 有现货吗？"));
         Assert.Equal(["== WebBrowserPage", "browser: http://a.m.taobao.com/i16800000001.htm"], s[18]);
+        Assert.Equal(["== ItemPage", "pivot: [详情] 描述 评论"], s[22][..2]);
     }
 
     [Fact]
-    public void J08_Trades_TenThenTwo_TapShowsTrace()
+    public void J08_Trades_TenThenTwo_TapShowsTrace_AgainAfterSwitchingBack()
     {
-        var s = Run(SignedIn(), "tap 云交易", "show", "tap 下一页", "show", "tap 宜兴紫砂茶壶", "show");
+        var s = Run(SignedIn(), "tap 云交易", "show", "tap 下一页", "show", "tap 宜兴紫砂茶壶", "show", "tap 交易记录", "tap 宜兴紫砂茶壶", "show");
         Assert.Equal(["云交易", "云淘小宝", "pivot: [交易记录] 物流信息", "TradeList: 10 item(s)"], s[2][1..5]);
         Assert.Equal(["TradeList: 2 item(s)", "  0: 手机移动电源 5000mAh 充电宝 | 卖家  | 数码港旗舰店 | 状态  | TRADE_FINISHED",
             "  1: 宜兴紫砂茶壶 手工 | 卖家  | 西湖茶庄 | 状态  | TRADE_FINISHED"], s[4][4..7]);
         Assert.Equal(["pivot: 交易记录 [物流信息]", "运单号 ", "831000000012", "物流公司 ", "韵达快递", "状态 ", "已签收", "TransStepList: 5 item(s)"], s[6][3..11]);
         Assert.EndsWith(" | 已签收，签收人：本人", s[6][15]);
+        Assert.Equal(s[6], s[9]);
     }
 
     [Fact]
