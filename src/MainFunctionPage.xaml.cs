@@ -191,6 +191,8 @@ namespace CloudTaobao
 
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
+            if (fd.taokeItemList.Count < 1)
+                return;
             UriBuilder uri=new UriBuilder();
             uri.Query="targetUrl="+fd.taokeItemList.ElementAt(0).wap_detail_url;
             this.NavigationService.Navigate(new System.Uri("/WebBrowserPage.xaml"+uri.Query, UriKind.Relative));
@@ -198,6 +200,8 @@ namespace CloudTaobao
 
         private void Button_Click_2(object sender, RoutedEventArgs e)
         {
+            if (fd.taokeItemList.Count < 2)
+                return;
             UriBuilder uri = new UriBuilder();
             uri.Query = "targetUrl=" + fd.taokeItemList.ElementAt(1).wap_detail_url;
             this.NavigationService.Navigate(new System.Uri("/WebBrowserPage.xaml" + uri.Query, UriKind.Relative));
@@ -205,6 +209,8 @@ namespace CloudTaobao
 
         private void Button_Click_3(object sender, RoutedEventArgs e)
         {
+            if (fd.taokeItemList.Count < 3)
+                return;
             UriBuilder uri = new UriBuilder();
             uri.Query = "targetUrl=" + fd.taokeItemList.ElementAt(2).wap_detail_url;
             this.NavigationService.Navigate(new System.Uri("/WebBrowserPage.xaml" + uri.Query, UriKind.Relative));
@@ -212,6 +218,8 @@ namespace CloudTaobao
 
         private void Button_Click_4(object sender, RoutedEventArgs e)
         {
+            if (fd.taokeItemList.Count < 4)
+                return;
             UriBuilder uri = new UriBuilder();
             uri.Query = "targetUrl=" + fd.taokeItemList.ElementAt(3).wap_detail_url;
             this.NavigationService.Navigate(new System.Uri("/WebBrowserPage.xaml" + uri.Query, UriKind.Relative));

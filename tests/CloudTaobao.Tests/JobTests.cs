@@ -45,13 +45,15 @@ public class JobTests
     }
 
     [Fact]
-    public void J03_Recommended_FourPricesAndPictures_TapOpensClickAddress()
+    public void J03_Recommended_FourPricesAndPictures_TapOpensClickAddress_EmptyCellDoesNothing()
     {
         var s = Run(Dir(), "select panorama 1", "show", "tap 4599.00", "show");
         Assert.Equal("panorama: 功能 [推荐]", s[2][1]);
         Assert.Equal(4, s[2].Count(l => Regex.IsMatch(l, @"^\[\d+\.\d\d\]$")));
         Assert.Equal(4, s[2].Count(l => l.StartsWith("image: http://img.taobao.com/bao/")));
         Assert.Equal(["== WebBrowserPage", "browser: http://s.click.taobao.com/t?iid=16800000008"], s[4]);
+        s = Run(Dir(), "tap 找亲友", "type searchbox 龙井", "tap 搜索", "back", "select panorama 1", "tap taoke2", "show");
+        Assert.Equal(["== MainFunctionPage", "panorama: 功能 [推荐]", "[398.00]"], s[7][..3]);
     }
 
     [Fact]
