@@ -430,7 +430,7 @@ namespace CloudTaobao
                     });
                     return;
                 }
-                if (root.Element("item_search") == null)
+                if (root.Element("item_search") == null || root.Element("item_search").Element("items") == null)
                 {
                     Deployment.Current.Dispatcher.BeginInvoke(delegate()
                     {
@@ -730,20 +730,23 @@ namespace CloudTaobao
                         }
                         tmpTransForm.transitStepInfos.Add(transitInfo);
                     }
-                    tmpTransForm.transitStepInfos.Last().color = "Orange";
-                    Deployment.Current.Dispatcher.BeginInvoke(delegate()
-                    {
-                        this.transForm.out_sid = tmpTransForm.out_sid;
-                        this.transForm.company_name = tmpTransForm.company_name;
-                        this.transForm.tid = tmpTransForm.tid;
-                        this.transForm.status = tmpTransForm.status;
-                        foreach (TransitStepInfo transitInfo in tmpTransForm.transitStepInfos)
-                        {
-                            this.transForm.transitStepInfos.Add(transitInfo);
-                        }
-                        this.endLoadingEvent();
-                    }); 
                 }
+                if (tmpTransForm.transitStepInfos.Count > 0)
+                {
+                    tmpTransForm.transitStepInfos.Last().color = "Orange";
+                }
+                Deployment.Current.Dispatcher.BeginInvoke(delegate()
+                {
+                    this.transForm.out_sid = tmpTransForm.out_sid;
+                    this.transForm.company_name = tmpTransForm.company_name;
+                    this.transForm.tid = tmpTransForm.tid;
+                    this.transForm.status = tmpTransForm.status;
+                    foreach (TransitStepInfo transitInfo in tmpTransForm.transitStepInfos)
+                    {
+                        this.transForm.transitStepInfos.Add(transitInfo);
+                    }
+                    this.endLoadingEvent();
+                }); 
             }
             catch (InValidSessionException e)
             {
@@ -855,9 +858,11 @@ namespace CloudTaobao
                 {
                     Deployment.Current.Dispatcher.BeginInvoke(delegate()
                     {
+                        this.tradeRateList.Clear();
                         MessageBox.Show("目前该商品还没有评论");
                         this.endLoadingEvent();
                     });
+                    return;
                 }
 
                 ObservableCollection<TradeRate> tmpTradeRateList = new ObservableCollection<TradeRate>();
