@@ -92,7 +92,7 @@ namespace CloudTaobao
             }
             set
             {
-                this.levelUri = value;
+                // 由level算出，赋值不改变它
             }
          }
 
@@ -111,7 +111,7 @@ namespace CloudTaobao
             }
             set 
             {
-                this.good_rate = value;
+                // 由good_num和total_num算出，赋值不改变它
             }
         }
     }
