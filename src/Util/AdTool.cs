@@ -24,7 +24,7 @@ namespace CloudTaobao.Util{
                 return ++requestCount;
             }
         }
-        private static int startTime;
+        private static long startTime;
 
         /// <summary>
         /// 将Dictionary连接成String
@@ -54,23 +54,25 @@ namespace CloudTaobao.Util{
                 throw new NetException();
             }
 
+            txtParams.Clear();
             txtParams.Add("pid", "YOUR_AD_PID");
             txtParams.Add("v", "YOUR_AD_CLIENT_KEY");
             txtParams.Add("sdk", "1");
             txtParams.Add("screen_width", "200");
             txtParams.Add("density", "1");
-            long t = DateTime.Now.Millisecond;
-            txtParams.Add("t", (t / 1000)+"."+(t%1000));
+            long t = (long)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalMilliseconds;
+            txtParams.Add("t", (t / 1000)+"."+(t%1000).ToString("000"));
             txtParams.Add("so", "l");
            
-            if (RequestCount>1)
+            int reqs = RequestCount;
+            if (reqs>1)
             {
-                txtParams.Add("stats[reqs]",RequestCount+"");
+                txtParams.Add("stats[reqs]",reqs+"");
                 txtParams.Add("stats[time]", ((t-startTime) / 1000)+"");
             }
             else
             {
-                startTime = DateTime.Now.Millisecond;
+                startTime = t;
                 txtParams.Add("app[name]", "CloudTaobao");
                 txtParams.Add("app[version]", "12");
             }
@@ -86,7 +88,7 @@ namespace CloudTaobao.Util{
             request.Method = "POST";
             UpdateState state = new UpdateState();
             state.AsyncRequest = request;
-            request.BeginGetRequestStream(new AsyncCallback(handleGetAds), state);
+            request.BeginGetResponse(new AsyncCallback(handleGetAds), state);
         }
 
         /// <summary>
@@ -104,9 +106,10 @@ namespace CloudTaobao.Util{
                 HttpWebRequest request = stateInfo.AsyncRequest;
 
                 // Obtains the response from the server
-                Stream responStream = request.EndGetRequestStream(asyncResult);
+                Stream responStream = request.EndGetResponse(asyncResult).GetResponseStream();
                 byte[] temparr = new byte[responStream.Length];
                 responStream.Read(temparr, 0, (int)responStream.Length);
+                responStream.Close();
                 string result = System.Text.Encoding.UTF8.GetString(temparr, 0, temparr.Length);
                 result = result + "end";
      
