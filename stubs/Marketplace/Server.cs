@@ -12,6 +12,7 @@ public sealed partial class Server : IDisposable
 {
     const string Key = "YOUR_APP_KEY", Dlg = "wangwang.wap.taobao.com/ww/wap_ww_dialog.htm";
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+    static readonly JsonSerializerOptions Plain = new() { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
     WebApplication app;
     Action<string> echo;
     string state;
@@ -167,7 +168,7 @@ public sealed partial class Server : IDisposable
         }
         else if (!tokens.TryGetValue(J("token"), out nick)) ret = "INVALID_TOKEN::身份认证失败";
         else data = new { ecode = New(), logintime = T(DateTime.Now), nick, sid = New(), topsession = Sess(nick) };
-        return JsonSerializer.Serialize(new { api, data, ret = new[] { ret }, v = "*" }, new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping });
+        return JsonSerializer.Serialize(new { api, data, ret = new[] { ret }, v = "*" }, Plain);
     }
 
     string Peer(string b64)
