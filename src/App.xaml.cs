@@ -516,7 +516,7 @@ namespace CloudTaobao
             {
                 Util.UpdateState state = (Util.UpdateState)asyncResult.AsyncState;
                 HttpWebRequest req = state.AsyncRequest;
-                bool wap_desc = true;
+                bool isBrief = true;
                 state.AsyncResponse = (HttpWebResponse)req.EndGetResponse(asyncResult);
                 Stream responseStream = state.AsyncResponse.GetResponseStream();
                 XElement root = XElement.Load(responseStream);
@@ -574,9 +574,9 @@ namespace CloudTaobao
                     if (itemXML.Element("wap_desc") != null)
                     {
                         tmpItem.wap_desc = Util.Utils.removeEmptyLines(itemXML.Element("wap_desc").Value);
-                        wap_desc = false;
+                        isBrief = false;
                     }
-                    if (wap_desc == true)
+                    if (isBrief == true)
                         getItemBriefFinishedEvent(this, new GetItemFinishedEventArgs(tmpItem));
                     else
                         getItemDetialFinishedEvent(this, new GetItemFinishedEventArgs(tmpItem));
