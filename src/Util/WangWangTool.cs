@@ -43,10 +43,10 @@ namespace CloudTaobao.Util
             return result;
         }
 
-        public string send(string html, string uid, string masg, string item)
+        public string send(string html, string uid, string message, string item)
         {
             toUser = uid;
-            msg = masg;
+            msg = message;
             itemId = item;
 
             try
