@@ -106,8 +106,7 @@ namespace CloudTaobao
                 int good = Convert.ToInt32(good_num);
                 if (total == 0)
                     return 0;
-                float good_r = good * 100f / total;
-                return good_r;
+                return good * 100f / total;
             }
             set 
             {

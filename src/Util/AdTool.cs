@@ -78,8 +78,7 @@ namespace CloudTaobao.Util{
             }
            
             UriBuilder ub = new UriBuilder("http://m.tanx.com/a");
-            string Parameters = buildQuery(txtParams);
-            ub.Query = Parameters;
+            ub.Query = buildQuery(txtParams);
             HttpWebRequest request = (HttpWebRequest)HttpWebRequest.Create(ub.Uri);
             request.AllowAutoRedirect = true;
             request.ContentType = "application/x-www-form-urlencoded";

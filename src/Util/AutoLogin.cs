@@ -82,10 +82,7 @@ namespace CloudTaobao.Util
                 ReceiveStream.Read(bytes, 0, bytes.Length);
                 ReceiveStream.Close();
 
-                //按UTF-8解码获取到的信息数组，存储信息
-                string result = Encoding.UTF8.GetString(bytes, 0, bytes.Length);
-
-                MemoryStream stream1 = new MemoryStream(Encoding.UTF8.GetBytes(result));
+                MemoryStream stream1 = new MemoryStream(bytes);
                 DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(AutoLoginInfo));
                 auto = ser.ReadObject(stream1) as AutoLoginInfo;
                 if (auto.ret.ElementAt(0).Contains("INVALID_TOKEN"))

@@ -51,8 +51,7 @@ namespace CloudTaobao.Util
         {
             // OrderBy uses the default string comparer. buildQuery writes entries in the order the
             // new dictionary enumerates them.
-            Dictionary<string, string> sortedDict = origin.OrderBy(entry => entry.Key).ToDictionary(x => x.Key, x => x.Value);
-            return sortedDict;
+            return origin.OrderBy(entry => entry.Key).ToDictionary(x => x.Key, x => x.Value);
         }
 
         private string buildQuery(Dictionary<string, string> parameters)
@@ -92,8 +91,7 @@ namespace CloudTaobao.Util
             txtParams.Add(SIGN, TopUtils.SignTopRequest(txtParams, appSecret));
 
             UriBuilder uri = new UriBuilder(serverUrl);
-            string p = buildQuery(txtParams);
-            uri.Query = p;
+            uri.Query = buildQuery(txtParams);
 
             HttpWebRequest r = (HttpWebRequest) WebRequest.Create(uri.Uri);
 

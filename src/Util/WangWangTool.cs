@@ -83,8 +83,7 @@ namespace CloudTaobao.Util
                     {
                         str = html.Substring(i);
                         i = str.IndexOf("\"", 5);
-                        string uri = str.Substring(5, i - 5);
-                        return uri;
+                        return str.Substring(5, i - 5);
                     }
                     
                 }
