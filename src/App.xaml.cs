@@ -117,7 +117,6 @@ namespace CloudTaobao
 
         public void GetItemList(string q, int page, int pageSize, bool isShowPic) //  q是搜索关键字，isShowPic决定是否要求返回图片
         {
-            App app = Application.Current as App;
             Util.TOPClient client = new Util.TOPClient();
             String additionalPic = isShowPic ? ",pic_url" : "";
             client.addParameter(strFields, "num_iid,title,nick,volume,promoted_service,is_prepay,price,post_fee,score" + additionalPic);
@@ -147,7 +146,6 @@ namespace CloudTaobao
 
         public void GetItem(string num_iid, string nick, bool isBreif, bool bIncludePic = true)
         {
-            App app = Application.Current as App;
             Util.TOPClient client = new Util.TOPClient();
             if (isBreif)
             {
@@ -214,7 +212,6 @@ namespace CloudTaobao
 
         public void GetTaokeItemList(int pageSize)
         {
-            Application app = Application.Current as App;
             Util.AppSettings settingInfo = new Util.AppSettings();
             Util.TOPClient client = new Util.TOPClient();
             client.addParameter(Find.strFields, "num_iid,pic_url,click_url,price");
@@ -231,7 +228,6 @@ namespace CloudTaobao
 
         public void GetTradeRateList(string seller_nick, string num_iid, int page, int pageSize)
         {
-            Application app = Application.Current as App;
             Util.TOPClient client = new Util.TOPClient();
             client.addParameter("method", "taobao.traderates.search");
             client.addParameter("num_iid", num_iid);

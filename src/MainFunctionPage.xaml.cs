@@ -81,7 +81,6 @@ namespace CloudTaobao
 
         protected override void OnNavigatedTo(System.Windows.Navigation.NavigationEventArgs e)
         {
-            App app = Application.Current as App;
             AppSettings isoSettings = new AppSettings();
             if (!isoSettings.valid)
             {
